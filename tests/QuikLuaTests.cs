@@ -26,8 +26,7 @@ namespace Complex.Tests
         [Fact]
         public void WithoutQuikServerTheStackTraceGoesToQerror()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
+            string folder = UpdateTests.TempDir();
             File.Copy(typeof(QuikLua).Assembly.Location, Path.Combine(folder, "QuikLua.dll"));
             Type quikLua = Assembly.LoadFile(Path.Combine(folder, "QuikLua.dll")).GetType("Complex.Trader.QuikLua");
 

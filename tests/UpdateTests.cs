@@ -9,12 +9,6 @@ namespace Complex.Tests
     {
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
-        static void Script(string path, string body)
-        {
-            File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
-            Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
-        }
-
         // Runs ComplexUpdate.exe under mono as the README does, with one product in the Uninstall key;
         // the app started shares the output, so reading it to the end waits for the app too.
         static string Update(string dir, string pid, string displayName, string uninstallString)
@@ -24,7 +18,8 @@ namespace Complex.Tests
             File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"DisplayName\" type=\"string\">" + displayName
                 + "</value><value name=\"UninstallString\" type=\"string\">" + uninstallString + "</value></values>");
             File.Copy(Path.Combine(Bin, "setup.msi"), Path.Combine(dir, "setup.msi"));
-            Script(Path.Combine(dir, "app"), "touch \"" + Path.Combine(dir, "app.started") + "\"");
+            File.WriteAllText(Path.Combine(dir, "app"), "#!/bin/sh\ntouch \"" + Path.Combine(dir, "app.started") + "\"\n");
+            Process.Start("chmod", "+x \"" + Path.Combine(dir, "app") + "\"").WaitForExit();
             var info = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"Test Product\" \"{2}\" \"{3}\"",
                 Path.Combine(Bin, "ComplexUpdate.exe"), pid, Path.Combine(dir, "setup.msi"), Path.Combine(dir, "app")));
             info.UseShellExecute = false;
@@ -40,7 +35,7 @@ namespace Complex.Tests
             }
         }
 
-        static string TempDir()
+        internal static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(dir);
