@@ -67,5 +67,14 @@ namespace Complex.Tests
             Assert.DoesNotContain("/x", output);
             AssertInstalledAndRestarted(dir, output);
         }
+
+        [Fact]
+        public void MatchingEntryWithoutProductCodeIsPassedOver()
+        {
+            string dir = TempDir();
+            string output = Update(dir, "0", "Test Product Tool", "/opt/tool/uninstall");
+            Assert.DoesNotContain("/x", output);
+            AssertInstalledAndRestarted(dir, output);
+        }
     }
 }

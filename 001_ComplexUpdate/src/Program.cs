@@ -118,25 +118,32 @@ namespace Complex.Update
             //サブキー名を作る
             string subKeyName = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
             //Software→Microsoft→Windows→CurrentVersion→Uninstall
-            RegistryKey appKey = topKey.OpenSubKey(subKeyName);
-
-            //サブキーの一覧を取得する
-            string[] subKeyList = appKey.GetSubKeyNames();
-            foreach (string temp in subKeyList)
+            using (RegistryKey appKey = topKey.OpenSubKey(subKeyName))
             {
-                RegistryKey rSubKey = appKey.OpenSubKey((temp));
-                if (rSubKey != null)
+                //サブキーの一覧を取得する
+                string[] subKeyList = appKey.GetSubKeyNames();
+                foreach (string temp in subKeyList)
                 {
-                    string displayName = (string)rSubKey.GetValue("DisplayName");
-                    // Contains, not equality, so the first subkey whose DisplayName holds the name
-                    // wins; the order of subkeys decides which product is matched.
-                    if (displayName != null && displayName.Contains(productDisplayName))
+                    using (RegistryKey rSubKey = appKey.OpenSubKey((temp)))
                     {
-                        string productCode = (string)rSubKey.GetValue("UninstallString");
-                        // Starts at the first '{' so any msiexec switch before the product code is
-                        // dropped; with no brace, IndexOf returns -1 and Substring throws.
-                        string guid = productCode.Substring(productCode.IndexOf('{'));
-                        return guid;
+                        if (rSubKey != null)
+                        {
+                            string displayName = (string)rSubKey.GetValue("DisplayName");
+                            // Contains, not equality, so the first subkey whose DisplayName holds the name
+                            // and whose UninstallString holds a product code wins; the order of subkeys
+                            // decides which product is matched.
+                            if (displayName != null && displayName.Contains(productDisplayName))
+                            {
+                                string productCode = (string)rSubKey.GetValue("UninstallString");
+                                // Starts at the first '{' so any msiexec switch before the product code is
+                                // dropped; an entry with no brace is not an MSI product and is passed over.
+                                if (productCode != null && productCode.IndexOf('{') >= 0)
+                                {
+                                    string guid = productCode.Substring(productCode.IndexOf('{'));
+                                    return guid;
+                                }
+                            }
+                        }
                     }
                 }
             }
