@@ -80,10 +80,10 @@ namespace Complex.Update
             //ProductCodeが検索できた場合
             if (productCode != null)
             {
-                //アンインストール開始①
+                //アンインストール開始
                 Process prcMsi = Process.Start("msiexec.exe", "/x \"" + productCode.Replace("\"", "") + "\" /passive");
 
-                //①用プロセスが終了を待つ
+                //アンインストール用プロセスが終了を待つ
                 prcMsi.WaitForExit();
             }
 
@@ -114,7 +114,7 @@ namespace Complex.Update
         public static string GetGuid(string productDisplayName)
         {
             //HKEY_LOCAL_MACHINEを取得する
-            RegistryKey topKey = Microsoft.Win32.Registry.LocalMachine;
+            RegistryKey topKey = Registry.LocalMachine;
             //サブキー名を作る
             string subKeyName = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
             //Software→Microsoft→Windows→CurrentVersion→Uninstall
@@ -122,9 +122,9 @@ namespace Complex.Update
             {
                 //サブキーの一覧を取得する
                 string[] subKeyList = appKey.GetSubKeyNames();
-                foreach (string temp in subKeyList)
+                foreach (string productKeyName in subKeyList)
                 {
-                    using (RegistryKey rSubKey = appKey.OpenSubKey((temp)))
+                    using (RegistryKey rSubKey = appKey.OpenSubKey(productKeyName))
                     {
                         if (rSubKey != null)
                         {
@@ -134,13 +134,12 @@ namespace Complex.Update
                             // decides which product is matched.
                             if (displayName != null && displayName.Contains(productDisplayName))
                             {
-                                string productCode = (string)rSubKey.GetValue("UninstallString");
+                                string uninstallString = (string)rSubKey.GetValue("UninstallString");
                                 // Starts at the first '{' so any msiexec switch before the product code is
                                 // dropped; an entry with no brace is not an MSI product and is passed over.
-                                if (productCode != null && productCode.IndexOf('{') >= 0)
+                                if (uninstallString != null && uninstallString.IndexOf('{') >= 0)
                                 {
-                                    string guid = productCode.Substring(productCode.IndexOf('{'));
-                                    return guid;
+                                    return uninstallString.Substring(uninstallString.IndexOf('{'));
                                 }
                             }
                         }
