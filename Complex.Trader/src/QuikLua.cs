@@ -8,7 +8,7 @@ namespace Complex.Trader {
         static QuikLua() {
             if (System.Diagnostics.Debugger.IsAttached) {
                 AppDomain.CurrentDomain.AssemblyResolve += delegate(Object sender, ResolveEventArgs args) {
-                    String folderPath = (new System.IO.FileInfo((new System.Uri(Assembly.GetExecutingAssembly().CodeBase)).LocalPath)).Directory.FullName;
+                    String folderPath = new FileInfo(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath).Directory.FullName;
                     Assembly assembly = null;
                     try {
                         String assemblyName = args.Name.Contains(",") ? args.Name.Substring(0, args.Name.IndexOf(",")) : args.Name;
@@ -24,7 +24,7 @@ namespace Complex.Trader {
             }
         }
         public static int luaopen_QuikLua(IntPtr luaState) {
-            String folderPath = (new System.IO.FileInfo((new System.Uri(Assembly.GetExecutingAssembly().CodeBase)).LocalPath)).Directory.FullName;
+            String folderPath = new FileInfo(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath).Directory.FullName;
             
             try {
                 Assembly assembly = Assembly.LoadFile(Path.Combine(folderPath, "QuikServer.dll"));
@@ -32,7 +32,7 @@ namespace Complex.Trader {
                 ConstructorInfo con = t.GetConstructor(new Type[]{typeof(IntPtr)});
                 // The current directory is switched to the plugin folder before construction, so
                 // relative paths opened while building QLua resolve there.
-                System.IO.Directory.SetCurrentDirectory(folderPath);
+                Directory.SetCurrentDirectory(folderPath);
                 // The instance is held in a static field so it lives as long as the plugin.
                 qLua = con.Invoke(new Object[] { luaState });
             } catch (Exception ex) {
